@@ -102,7 +102,7 @@ namespace CALBERIA
                 guidingLightTransform.gameObject.SetActive(false);
                 return;
             }
-            if(bossDefeated < 7)
+            if(bossDefeated < 7 && !battleBegun)
             {
                 guidingLightTransform.gameObject.SetActive(true);
             }

@@ -459,6 +459,11 @@ namespace CALBERIA
             {
                 DealDamage(ref _entity, transform.position);
             }
+            else
+            {
+                begunAttackCoroutine = false;
+                attackDetectPosition = Vector3.one * -256f;
+            }
 
         }
 
@@ -474,8 +479,9 @@ namespace CALBERIA
                 return;
             }
 
-            // Base damage is 20 × 1.5 = 30 by default, divided by the player's negation.
-            float _damage = currentDamage / PlayerStatManager.instance.playerStats.damageNegationMultiplier;
+            // Base damage is 20 × 1.5 = 30 by default; the player's TakeDamage divides it by the
+            // player's negation.
+            float _damage = currentDamage;
             target.TakeDamage(_damage, position, EnemyType == 2);
 
             begunAttackCoroutine = false;

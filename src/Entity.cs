@@ -60,7 +60,6 @@ namespace CALBERIA
 		public float lastPlayedLandingSoundTime;
 
 		// Stamina
-		[Header("Stamina")]
 		private float MaxStamina =>
 			Mathf.Min(PlayerStatManager.instance.playerStats.staminaBaseMultiplier * PlayerStatManager.instance.playerStats.MAX_STAMINA, PlayerStatManager.instance.playerStats.MAX_STAMINA);
 		private float StaminaFactor => PlayerStatManager.instance.playerStats.currentStamina / MaxStamina;
@@ -915,7 +914,7 @@ namespace CALBERIA
 			style.normal.textColor = Color.white;
 			style.fontStyle = FontStyle.Bold;
 
-			GUI.Label(new Rect(10, 120, 200, 400), "Current State : " + state.ToString() +
+			UnityEngine.GUI.Label(new Rect(10, 120, 200, 400), "Current State : " + state.ToString() +
 				"\nMove Speed : " + currentMoveSpeed.ToString() + "\nGrounded : " + grounded.ToString()
 				+ "\nGround Normal : " + groundAngleFromNormal.ToString(), style);
 		}

@@ -24,6 +24,7 @@ namespace CALBERIA {
         }
 
         private void Start() {
+            gameObject.AddComponent<ManageProbabilityTesseract>();
             YouDiedScreen.SetActive(false);
         }
 

@@ -546,9 +546,9 @@ namespace CALBERIA
                 {
                     if(Input.GetKeyDown(KeyCode.JoystickButton3)) 
                     {
-                        // The slot is only emptied; the Update loop then hides its object, and no
-                        // talismansUpdated event fires here.
+                        // The slot is only emptied; the Update loop then hides its object.
                         inventorySlots[currentIndex].inventoryItem = null;
+                        talismansUpdated?.Invoke();
                     }
                 }
                 

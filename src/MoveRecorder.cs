@@ -133,7 +133,6 @@ namespace CALBERIA
             if (((int)(dataCollectionTime / timeRange)) % 2 == 0)
             {
                 UseProbabilityMap = false;
-                return;
             }
             else
             {
@@ -203,7 +202,7 @@ namespace CALBERIA
                         log += " " + number;
 
                         if (weights[i] > max
-                            && MoveRecording.DecodeInfo(encodedMove[i]).State != State.Moving)
+                            && MoveRecording.DecodeInfo(encodedMove[i], true).State != State.Moving)
                         {
                             max = weights[i];
                             maxIndex = i;
@@ -288,7 +287,7 @@ namespace CALBERIA
             style.normal.textColor = Color.white;
             style.fontStyle = FontStyle.Bold;
 
-            GUI.Label(new Rect(600,0,200,400), 
+            UnityEngine.GUI.Label(new Rect(600,0,200,400), 
                 "Current State : " + MoveRecording.DecodeInfo(FromState).State.ToString() 
                 + "\nCurrent Move : " + FromState.ToString()
                 + "\nNext Probable State : " + info.State.ToString()

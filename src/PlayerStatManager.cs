@@ -439,6 +439,10 @@ namespace CALBERIA {
             playerStats.jumpForceCountMultiplier    = jumpForceCountMultiplier;
             playerStats.damageDealMultiplier        = damageDealMultiplier;
             playerStats.damageNegationMultiplier    = damageNegationMultiplier;
+
+            // Lowered maxima also cap the current values.
+            playerStats.currentHealth               = Mathf.Min(playerStats.currentHealth, playerStats.maxHealth);
+            playerStats.currentStamina              = Mathf.Min(playerStats.currentStamina, playerStats.maxStamina);
         }
 
         /// <summary>

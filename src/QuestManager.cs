@@ -188,8 +188,7 @@ namespace CALBERIA
             foreach(var x in positionsFound)
             {
                 var pos = x;
-                // The height is read at x and y, not x and z.
-                pos.y = TerrainNoiseGen.instance.terrainData.GetHeight((int)x.x, (int)x.y) + 10;
+                pos.y = TerrainNoiseGen.instance.terrainData.GetHeight((int)x.x, (int)x.z) + 10;
                 var temp = Instantiate(instance.EnemyEntityPrefab, pos, Quaternion.identity);
                 // Marker 1 is what CaptureObjective counts as a quest kill.
                 temp.GetComponent<EnemyEntity>().SetQuestEnemy(1);

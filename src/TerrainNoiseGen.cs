@@ -488,9 +488,9 @@ namespace CALBERIA
         {
             System.DateTime date = System.DateTime.Parse(dateTime);
 
-            // Relies on the short date text of the current culture without separators; the first
-            // eight characters form the number.
-            string dateSub = date.Date.ToString().Replace("/", "");
+            // The invariant culture's date text (MM/dd/yyyy ...) without separators; the first eight
+            // characters form the number.
+            string dateSub = date.Date.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace("/", "");
             dateSub = dateSub.Substring(0, 8);
 
             if (!useTime)

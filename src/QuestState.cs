@@ -1,0 +1,9 @@
+namespace CALBERIA
+{
+    public enum QuestState
+    {
+        NoQuest,
+        Ongoing,
+        Completed
+    }
+}
