@@ -138,10 +138,6 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < height)
                 pixels[y * width + x] = color;
         }
-
-        public void Apply()
-        {
-        }
     }
 
     public class RenderTexture : Texture
@@ -157,9 +153,5 @@ namespace UnityEngine
         }
 
         public bool Create() => true;
-
-        public void Release()
-        {
-        }
     }
 }

@@ -18,27 +18,42 @@ namespace UnityEngine
         private const float ObjectRadius = 0.5f;
         private const float Step = 0.05f;
 
-        private static int cacheFrame = -1, cacheCount = -1;
-        private static readonly List<(GameObject go, Terrain terrain)> cache = new List<(GameObject, Terrain)>();
-        private static readonly List<(GameObject go, Terrain terrain)> bodies = new List<(GameObject, Terrain)>();
+        private struct Body
+        {
+            public GameObject go;
+            public Terrain terrain;
+            public bool still;
+            public Vector3 position;
+        }
 
-        // Active objects on a layer in the mask, with their Terrain if they have one (rebuilt once a frame).
-        private static List<(GameObject go, Terrain terrain)> Bodies(int layerMask)
+        private static int cacheFrame = -1, cacheCount = -1;
+        private static readonly List<Body> cache = new List<Body>();
+        private static readonly List<Body> bodies = new List<Body>();
+
+        // Active bodies on a layer in the mask that may reach within `reach` of `centre`. The object list is taken once a
+        // frame; objects without scripts (scenery) are assumed not to move within the frame, so their positions are kept.
+        private static List<Body> Bodies(int layerMask, Vector3 centre, float reach)
         {
             var objects = Engine.Objects;
             if (cacheFrame != Time.frameCount || cacheCount != objects.Count)
             {
                 cache.Clear();
                 foreach (var go in objects)
-                    cache.Add((go, go.GetComponent<Terrain>()));
+                {
+                    var terrain = go.GetComponent<Terrain>();
+                    bool still = terrain == null && go.GetComponent<MonoBehaviour>() == null;
+                    cache.Add(new Body { go = go, terrain = terrain, still = still, position = still ? go.transform.position : default });
+                }
                 cacheFrame = Time.frameCount;
                 cacheCount = objects.Count;
             }
             bodies.Clear();
+            float r = reach + ObjectRadius;
             foreach (var b in cache)
             {
-                if (b.go && (layerMask & (1 << b.go.layer)) != 0 && b.go.activeInHierarchy
-                    && (b.terrain == null || (b.terrain.enabled && b.terrain.terrainData != null)))
+                if ((layerMask & (1 << b.go.layer)) == 0 || (b.still && (b.position - centre).sqrMagnitude > r * r))
+                    continue;
+                if (b.go.activeInHierarchy && (b.terrain == null || (b.terrain.enabled && b.terrain.terrainData != null)))
                     bodies.Add(b);
             }
             return bodies;
@@ -58,10 +73,10 @@ namespace UnityEngine
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask)
         {
-            foreach (var (go, terrain) in Bodies(layerMask))
+            foreach (var b in Bodies(layerMask, position, radius))
             {
-                if (terrain != null ? GroundDistance(terrain, position, out _) <= radius
-                    : (go.transform.position - position).magnitude <= radius + ObjectRadius)
+                if (b.terrain != null ? GroundDistance(b.terrain, position, out _) <= radius
+                    : (b.go.transform.position - position).magnitude <= radius + ObjectRadius)
                     return true;
             }
             return false;
@@ -76,11 +91,11 @@ namespace UnityEngine
                 return false;
             Vector3 dir = direction.normalized;
             bool found = false;
-            foreach (var (go, terrain) in Bodies(layerMask))
+            foreach (var b in Bodies(layerMask, origin, maxDistance + radius))
             {
                 RaycastHit hit;
-                if (terrain != null ? CastGround(terrain, origin, radius, dir, maxDistance, out hit)
-                    : CastSphere(go.transform, origin, radius, dir, maxDistance, out hit))
+                if (b.terrain != null ? CastGround(b.terrain, origin, radius, dir, maxDistance, out hit)
+                    : CastSphere(b.go.transform, origin, radius, dir, maxDistance, out hit))
                 {
                     if (!found || hit.distance < hitInfo.distance)
                         hitInfo = hit;
@@ -154,7 +169,7 @@ namespace UnityEngine
 
         public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
         {
-            foreach (var body in Bodies(layerMask))
+            foreach (var body in Bodies(layerMask, center, halfExtents.magnitude))
             {
                 if (BoxOverlaps(body, center, halfExtents, orientation))
                     return true;
@@ -169,7 +184,7 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             Vector3 dir = direction.magnitude < 1e-6f ? Vector3.zero : direction.normalized;
             float step = Math.Max(0.05f, Math.Min(halfExtents.x, Math.Min(halfExtents.y, halfExtents.z)));
-            foreach (var body in Bodies(layerMask))
+            foreach (var body in Bodies(layerMask, center, halfExtents.magnitude + maxDistance))
             {
                 for (float d = 0; ; d = Math.Min(d + step, maxDistance))
                 {
@@ -187,7 +202,7 @@ namespace UnityEngine
         }
 
         // Ground: any corner or the centre of the box below the ground. Object: the sphere touches the box.
-        private static bool BoxOverlaps((GameObject go, Terrain terrain) body, Vector3 center, Vector3 half, Quaternion orientation)
+        private static bool BoxOverlaps(Body body, Vector3 center, Vector3 half, Quaternion orientation)
         {
             if (body.terrain != null)
             {

@@ -91,7 +91,7 @@ namespace UnityEngine
                 for (int fast = 0; fast < Math.Min(nx, size); fast++)
                 {
                     // Clustered (forests and rock fields) by the fractal, sparse by the per-cell hash.
-                    float v = Hash(fast, slow, cellSeed) * (0.7f + 0.35f * Fractal(fast * scale, slow * scale, octaves, seed));
+                    float v = Hash(fast, slow, cellSeed) * (0.6f + 0.4f * Fractal(fast * scale, slow * scale, octaves, seed));
                     if (v <= threshold)
                         continue;
                     int items = Math.Min(maxItems, 1 + (int)((v - threshold) / (1.05f - threshold) * maxItems));

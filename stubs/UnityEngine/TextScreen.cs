@@ -27,7 +27,7 @@ namespace UnityEngine
                     continue;
                 foreach (var t in go.GetComponents<TMPro.TextMeshProUGUI>())
                     if (t.enabled && !string.IsNullOrEmpty(t.text))
-                        texts.Add("text  " + t.text.Replace("\n", "\n      "));
+                        texts.Add("text  " + go.name + ": " + t.text.Replace("\n", "\n      "));
                 foreach (var i in go.GetComponents<UI.Image>())
                     if (i.enabled)
                         images.Add(string.Format(c, "image {0}: fill {1:F2}, alpha {2:F2}", go.name, i.fillAmount, i.color.a));
