@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using CALBERIA.Example;
 using StandIn;
 using UnityEngine;
@@ -23,6 +24,7 @@ namespace CALBERIA.Tests
         private static StandInServer StartServer()
         {
             Directory.CreateDirectory(DataPath);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(DataPath, true);
             // The evaluation tool saves its recording under the working directory.
             Directory.SetCurrentDirectory(DataPath);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
@@ -99,8 +101,21 @@ namespace CALBERIA.Tests
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                     if (!field.IsLiteral && !field.IsInitOnly)
                         field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                type.TypeInitializer?.Invoke(null, null);
+                if (type.TypeInitializer != null)
+                    RunTypeInitializer(type);
             }
+        }
+
+        /// <summary>
+        /// Runs the static constructor's body again: ConstructorInfo.Invoke does nothing once the type is initialized.
+        /// </summary>
+        private static void RunTypeInitializer(Type type)
+        {
+            DynamicMethod method = new DynamicMethod("Rerun" + type.Name, null, Type.EmptyTypes, type, true);
+            ILGenerator il = method.GetILGenerator();
+            il.Emit(OpCodes.Call, type.TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            method.Invoke(null, null);
         }
     }
 }

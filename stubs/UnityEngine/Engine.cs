@@ -108,6 +108,7 @@ namespace UnityEngine
             pendingDestroy.Clear();
             SceneManagement.SceneManager.pending = -1;
             Input.Clear();
+            TextScreen.sounds.Clear();
             Time.frame = 0;
             context.Clear();
         }
