@@ -256,6 +256,17 @@ namespace CALBERIA.Tests
             Play.NewGame();
             Assert.Contains("AmbientTrack", Heard(0));
 
+            // The fight comes first, so that no later spot starts it by chance.
+            Vector2 room = TerrainNoiseGen.instance.roomPosition;
+            PutPlayer(room.x, room.y);
+            Assert.Contains("BossTrack", Heard(1));
+            Kill(BossManager.instance.BossRef.GetComponent<EnemyEntity>());
+            Assert.Contains("BossKill", Heard(0));
+            Assert.Contains("QuestraManifesting", Heard(125));
+            Play.Until(() => QuestEnemies.Count > 0);
+            Kill(QuestEnemies[0].GetComponent<EnemyEntity>());
+            Assert.Contains("EnemyKill", Heard(0));
+
             // Snow lies at x and z above 256, sand at x below 256 and z above.
             PutPlayer(300f, 300f);
             Engine.RunFrames(60);
@@ -269,16 +280,6 @@ namespace CALBERIA.Tests
             TextScreen.Render();
             Input.SetAxis("Horizontal", 1);
             Assert.Contains(Lands[MapType.sand], Heard(0, KeyCode.JoystickButton6));
-
-            Vector2 room = TerrainNoiseGen.instance.roomPosition;
-            PutPlayer(room.x, room.y);
-            Assert.Contains("BossTrack", Heard(1));
-            Kill(BossManager.instance.BossRef.GetComponent<EnemyEntity>());
-            Assert.Contains("BossKill", Heard(0));
-            Assert.Contains("QuestraManifesting", Heard(125));
-            Play.Until(() => QuestEnemies.Count > 0);
-            Kill(QuestEnemies[0].GetComponent<EnemyEntity>());
-            Assert.Contains("EnemyKill", Heard(0));
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace UnityEngine
         internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, double time)> pendingDestroy = new List<(Object, double)>();
-        static readonly FrameContext context = new FrameContext();
+        static FrameContext context = new FrameContext();
 
         /// <summary>All live (not destroyed) GameObjects of the running scene in creation order; prefabs are not in it.</summary>
         public static IReadOnlyList<GameObject> Objects
@@ -110,7 +110,9 @@ namespace UnityEngine
             Input.Clear();
             TextScreen.sounds.Clear();
             Time.frame = 0;
-            context.Clear();
+            // Replies still in flight for the old scene post to the old context, which is never drained again.
+            context = new FrameContext();
+            InstallContext();
         }
 
         /// <summary>OnApplicationQuit on every behaviour of an active object.</summary>
@@ -423,11 +425,6 @@ namespace UnityEngine
                         Debug.LogException(ex);
                     }
                 }
-            }
-
-            internal void Clear()
-            {
-                while (queue.TryDequeue(out _)) { }
             }
         }
     }
