@@ -133,7 +133,7 @@ namespace CALBERIA.Example
             statShow.statsHolder = statsHolder;
             foreach (string field in new[] { "healthText", "staminaText", "healthAlterText", "staminaConText", "staminRegText",
                 "moveSpeedText", "jumpForceText", "jumpCountText", "damageNegationText", "damageDealingText" })
-                Set(statShow, field, Text(field, statsHolder.transform, ""));
+                Set(statShow, field, Text("Stats", statsHolder.transform, ""));
 
             GameManager game = Obj("GameManager").AddComponent<GameManager>();
             game.Player = player;

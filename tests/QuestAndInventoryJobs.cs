@@ -224,7 +224,7 @@ namespace CALBERIA.Tests
             Play.NewGame();
             Input.SetKey(KeyCode.JoystickButton10, true);
             Engine.RunFrames(3);
-            Assert.Contains("text  healthText: HEALTH : 100 / 100", TextScreen.Render());
+            Assert.Contains("text  Stats: HEALTH : 100 / 100", TextScreen.Render());
             Input.ReleaseAll();
             Engine.RunFrames(2);
             Assert.DoesNotContain("HEALTH :", TextScreen.Render());
