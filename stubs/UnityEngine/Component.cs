@@ -38,7 +38,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => !destroyed && enabled_ && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -60,7 +59,6 @@ namespace UnityEngine
 
         public Vector3 localPosition { get => localPosition_; set => localPosition_ = value; }
         public Quaternion localRotation { get => localRotation_; set => localRotation_ = value; }
-        public Vector3 localEulerAngles { get => localRotation_.eulerAngles; set => localRotation_ = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -81,7 +79,6 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal bool building;   // a clone being made: not active until woken
         internal bool isPrefab;   // see Engine.MakePrefab: kept out of the running scene
         public int layer;
-        public string tag = "Untagged";
         public Transform transform { get; }
         public GameObject gameObject => this;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Input: keys and axes set by the host (SetKey, SetAxis, ReleaseAll); edges per frame.
-// Leaves out the mouse, touches, the input manager's smoothing (GetAxis equals GetAxisRaw) and most key codes.
+// Leaves out the mouse, touches, GetAxis with the input manager's smoothing and most key codes.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -45,13 +45,9 @@ namespace UnityEngine
             up.Clear();
         }
 
-        public static bool GetKey(KeyCode key) => previous.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool anyKey => previous.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
     }
 
     public enum KeyCode

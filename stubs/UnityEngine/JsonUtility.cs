@@ -28,14 +28,6 @@ namespace UnityEngine
             Serialization.Fill(objectToOverwrite, Parse(json), 0);
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            return Serialization.ToToken(obj, obj.GetType(), 0).ToString(prettyPrint ? Formatting.Indented : Formatting.None);
-        }
-
         static JObject Parse(string json)
         {
             using var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None };
@@ -164,28 +156,6 @@ namespace UnityEngine
             if (t == typeof(string)) return v ?? "";
             if (depth >= MaxDepth) return v;
             return Normalize(v ?? Activator.CreateInstance(t, true), depth + 1);
-        }
-
-        // ---- JSON out ----
-
-        internal static JToken ToToken(object v, Type type, int depth)
-        {
-            if (type == typeof(string)) return new JValue(v as string ?? "");
-            if (type == typeof(LayerMask)) return new JValue(((LayerMask)v).value);
-            if (type.IsEnum) return new JValue(System.Convert.ToInt64(v));
-            if (type.IsPrimitive) return new JValue(v);
-            if (typeof(Object).IsAssignableFrom(type)) return new JObject { ["instanceID"] = v is Object o && o ? o.GetInstanceID() : 0 };
-            if (IsCollection(type))
-            {
-                var arr = new JArray();
-                if (v != null) foreach (var e in (IList)v) arr.Add(ToToken(e, ElementType(type), depth + 1));
-                return arr;
-            }
-            var jo = new JObject();
-            if (depth > MaxDepth) return jo;
-            v ??= Activator.CreateInstance(type, true);
-            foreach (var f in Fields(v.GetType())) jo[f.Name] = ToToken(f.GetValue(v), f.FieldType, depth + 1);
-            return jo;
         }
 
         // ---- Instantiate ----
