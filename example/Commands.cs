@@ -54,7 +54,10 @@ namespace CALBERIA.Example
                 else if (Enum.TryParse(word, out KeyCode key))
                     Input.SetKey(key, true);
                 else
+                {
+                    Input.ReleaseAll();
                     return "no key " + word;
+                }
             }
             Engine.RunFrames(frames, paced);
             Input.ReleaseAll();

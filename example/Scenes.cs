@@ -53,7 +53,7 @@ namespace CALBERIA.Example
             JsonUtility.FromJsonOverwrite(WorldSettingsJson, settings);
             Obj("WorldInfo").AddComponent<WorldInfo>().worldSettings = settings;
 
-            TerrainData terrainData = Terrain(out GameObject terrain);
+            TerrainData terrainData = Terrain();
             MapObjectData mapObjectData = MapObjects();
 
             PlayerStatManager stats = Obj("PlayerStatManager").AddComponent<PlayerStatManager>();
@@ -145,7 +145,7 @@ namespace CALBERIA.Example
             evaluation.AddComponent<QuestCoherenceEvaluation>();
         }
 
-        private static TerrainData Terrain(out GameObject terrain)
+        private static TerrainData Terrain()
         {
             TerrainData terrainData = new TerrainData();
             terrainData.heightmapResolution = 513;
@@ -158,8 +158,7 @@ namespace CALBERIA.Example
                     splat[y, x, (x < 256 ? 0 : 1) + (y < 256 ? 0 : 2)] = 1f;
             terrainData.SetAlphamaps(0, 0, splat);
 
-            terrain = Obj("Terrain", null, GroundLayer);
-            terrain.AddComponent<Terrain>().terrainData = terrainData;
+            Obj("Terrain", null, GroundLayer).AddComponent<Terrain>().terrainData = terrainData;
             return terrainData;
         }
 
