@@ -32,7 +32,7 @@ namespace CALBERIA.Tests
             Assert.True(music.isPlaying);
             Assert.StartsWith("MenuTrack", music.clip.name);
 
-            Play.Frames(1, KeyCode.JoystickButton1);
+            Play.Press(KeyCode.JoystickButton1);
             Assert.Null(Play.Find<MenuManager>());
             Assert.NotNull(Play.Find<TerrainNoiseGen>());
             Assert.NotNull(Play.Find<Entity>());

@@ -1,4 +1,5 @@
 // Stand-in for the Unity engine's player loop, driven by the host (example and tests): Step, RunFrames, Reset, Quit.
+// A scene that LoadScene asked for is built at the start of the next frame, before that frame's Start pass.
 // Leaves out FixedUpdate, LateUpdate, physics steps, time scale and script execution order (creation order is used).
 using System;
 using System.Collections;
@@ -65,6 +66,7 @@ namespace UnityEngine
             InstallContext();
             Time.frame++;
             Input.NextFrame();
+            SceneManagement.SceneManager.LoadPending();
             foreach (var b in behaviours.ToArray())
             {
                 if (!b.live || b.started || b.destroyed) continue;
@@ -139,7 +141,6 @@ namespace UnityEngine
                 pendingDestroy.RemoveAll(p => p.time <= Time.timeAsDouble + 1e-5);
                 foreach (var p in due) DestroyNow(p.obj);
             }
-            SceneManagement.SceneManager.LoadPending();
         }
 
         static void InstallContext()

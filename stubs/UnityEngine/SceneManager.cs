@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's SceneManager: scenes are builders the host registers; loading happens at the end of the frame.
+// Stand-in for the Unity engine's SceneManager: scenes are builders the host registers; a loaded scene is built at the start of the next frame, before its Start pass.
 // Leaves out additive and async loading, scene objects and DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
