@@ -234,8 +234,8 @@ namespace CALBERIA
             BossRef = null;
             bossDefeated++;
             terrainNoiseGen.GetTime();
-            // Seven bosses make a full run; after the seventh no new boss is requested and the
-            // all-defeated event fires.
+            // Seven bosses make a full run; after the seventh no new boss is requested, the
+            // all-defeated event fires and the battle ends with nothing left to track.
             if(bossDefeated < 7)
             {
                 GenerateBossData();
@@ -244,6 +244,8 @@ namespace CALBERIA
             {
                 AllBossesDefeated?.Invoke();
                 guidingLightTransform.gameObject.SetActive(false);
+                battleBegun = false;
+                currentBossData = null;
             }
         }
 

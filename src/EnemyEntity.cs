@@ -72,6 +72,10 @@ namespace CALBERIA
         private Vector3 attackDetectPosition = Vector3.zero;
 
         public bool begunAttackCoroutine;
+        /// <summary>
+        /// The pending wind-up, kept so that leaving the attack band can stop it.
+        /// </summary>
+        private Coroutine attackCoroutine;
         private float lastAttackedTIme = -1, canAttackAgainTime = 3f;
 
         [Space]
@@ -246,7 +250,7 @@ namespace CALBERIA
             // or 12 no branch runs and the state is left as it is.
             if (distanceFromPlayer < 12 && distanceFromPlayer > 7)
             {
-                StopCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine);
                 state = State.Rolling;
                 begunAttackCoroutine = false;
                 // -256 on every axis parks the attack box far from play so it touches nothing.
@@ -260,21 +264,21 @@ namespace CALBERIA
                     // The attack box is centred 0.2 units ahead along the flat direction of
                     // travel.
                     attackDetectPosition = transform.position + Vector3.ProjectOnPlane(velocity, Vector3.up).normalized * .2f;
-                    StartCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                    attackCoroutine = StartCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
                     state = State.Attacking;
                     begunAttackCoroutine = true;
                 }
             }
             else if (distanceFromPlayer < 12 && distanceFromPlayer > 3)
             {
-                StopCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine);
                 state = State.Moving;
                 begunAttackCoroutine = false;
                 attackDetectPosition = Vector3.one * -256f;
             }
             else if (distanceFromPlayer > 12 || distanceFromPlayer < 2)
             {
-                StopCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine);
 
                 InputVector = Vector3.zero;
                 state = State.Idle;
@@ -290,7 +294,7 @@ namespace CALBERIA
             // Beyond 15 units the probability mode always idles, whatever the chosen state.
             if(distanceFromPlayer > 15)
             {
-                StopCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine);
 
                 InputVector = Vector3.zero;
                 state = State.Idle;
@@ -302,20 +306,20 @@ namespace CALBERIA
             if (!begunAttackCoroutine)
                 InputVector = Vector3.ProjectOnPlane((player.transform.position - transform.position), Vector3.up);
 
-            if(probabilityState == State.Attacking && (state != State.Attacking || state != State.Rolling))
+            if(probabilityState == State.Attacking && (state != State.Attacking && state != State.Rolling))
             {
                 if (Time.time > lastAttackedTIme + canAttackAgainTime && !begunAttackCoroutine)
                 {
                     // Here the box sits 2 units ahead instead of 0.2.
                     attackDetectPosition = transform.position + Vector3.ProjectOnPlane(velocity, Vector3.up).normalized * 2f;
-                    StartCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                    attackCoroutine = StartCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
                     state = State.Attacking;
                     begunAttackCoroutine = true;
                 }
             }
-            else if (probabilityState == State.Rolling && (state != State.Attacking || state != State.Rolling))
+            else if (probabilityState == State.Rolling && (state != State.Attacking && state != State.Rolling))
             {
-                StopCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine);
                 StartCoroutine(ResetRolling(EnemyAnimationHolder._rollAnimDuration));
                 state = State.Rolling;
                 begunAttackCoroutine = false;
@@ -326,7 +330,7 @@ namespace CALBERIA
             }
             else if (probabilityState == State.Moving && distanceFromPlayer > 3)
             {
-                StopCoroutine(ResetAttacking(EnemyAnimationHolder._attackAnimTime * 2));
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine);
                 state = State.Moving;
                 begunAttackCoroutine = false;
                 attackDetectPosition = Vector3.one * -256f;
@@ -827,11 +831,11 @@ namespace CALBERIA
             int sectorCount = (int)(180 / sectorAngle);
 
             int sectorIndex = 0;
-            // Several indices can lie within one sector of the angle, and the last match wins. For
-            // 100°, index 2 differs by 10° and index 3 by 35°, so 3 is returned.
+            // Only an index within half a sector of the angle matches, the later one on a boundary.
+            // For 100°, index 2 differs by 10° and index 3 by 35°, so 2 is returned.
             for (int i = -sectorCount; i <= sectorCount; i++)
             {
-                if (Mathf.Abs(sectorAngleFromReference - (i * sectorAngle)) < sectorAngle)
+                if (Mathf.Abs(sectorAngleFromReference - (i * sectorAngle)) <= sectorAngle * 0.5f)
                 {
                     sectorIndex = i;
                 }

@@ -72,7 +72,7 @@ namespace CALBERIA
 		private const float rollResetTime = 0.35f;
 
 		// Properties
-		[SerializeField] private float currentMoveSpeed => MAX_MOVESPEED * moveSpeedMultiplier * PlayerStatManager.instance.playerStats.moveSpeedBaseMultiplier;
+		private float currentMoveSpeed => MAX_MOVESPEED * moveSpeedMultiplier * PlayerStatManager.instance.playerStats.moveSpeedBaseMultiplier;
 		public float _currentMoveSpeed => currentMoveSpeed;
 		public Vector3 inputVector { get; private set; }
 		public bool attackLanded { get; private set; }
@@ -842,9 +842,9 @@ namespace CALBERIA
 		}
 
 		/// <summary>
-		/// Returns the signed sector index of a direction around Y relative to the reference. The
-		/// last sector closer than sectorAngle wins. For example, with 45 degree sectors, 100
-		/// degrees returns 2.
+		/// Returns the signed sector index of a direction around Y relative to the reference: the
+		/// sector within half a sectorAngle of it, the later one on a boundary. For example, with
+		/// 45 degree sectors, 100 degrees returns 2.
 		/// </summary>
 		private int GetDirectionIndex(Vector3 direction, float sectorAngle, Vector3 reference)
 		{
@@ -859,7 +859,7 @@ namespace CALBERIA
 			int orientationIndex = 0;
 			for (int i = -iterationCount; i <= iterationCount; i++)
 			{
-				if (Mathf.Abs(angleOnAroundY - i * sectorAngle) < sectorAngle)
+				if (Mathf.Abs(angleOnAroundY - i * sectorAngle) <= sectorAngle * 0.5f)
 				{
 					orientationIndex = i;
 				}
@@ -879,7 +879,9 @@ namespace CALBERIA
 		{
 			yield return new WaitForSeconds(time);
 
-			state = State.Idle;
+			// A player who died during the roll stays dead.
+			if (state != State.Dead)
+				state = State.Idle;
 		}
 
 		/// <summary>
@@ -899,7 +901,9 @@ namespace CALBERIA
 				_weapon.gameObject.SetActive(false);
 			}
 
-			state = State.Idle;
+			// A player who died during the attack stays dead.
+			if (state != State.Dead)
+				state = State.Idle;
 
 			StopAttack();
 		}

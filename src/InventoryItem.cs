@@ -37,6 +37,10 @@ namespace CALBERIA
             if (item is QuestItem) 
             {
                 QuestItem questItem = item as QuestItem;
+                // The colours are reset because a slot that held a talisman would otherwise keep
+                // the talisman's tint.
+                BG.color = Color.white;
+                Main.color = Color.white;
                 BG.material = questItem.questItemBGMaterial;
                 Icon.sprite = questItem.itemSprite;
             }

@@ -25,7 +25,7 @@ namespace CALBERIA {
             // Init
             audioSource.clip = bossTracks[Random.Range(0, bossTracks.Count)];
             audioSource.Play();
-            bossMusic = false;
+            bossMusic = true;
         }
 
         void Update() {

@@ -161,10 +161,13 @@ namespace CALBERIA
                 // Stays empty unless SetProbabilityTesseract has recorded something for this time
                 // index, since it fills all 25 cells when it first creates the index.
                 var toMoveData = matrix.probabilityMatrix[healthIndex, staminaIndex].movesData;
-                if (toMoveData.ContainsKey(FromState))
+                // The player's current state is the to half of the last transition; halving drops
+                // the attack bit and lines it up with the from layout the counts are keyed by.
+                ulong CurrentState = ToState / 2;
+                if (toMoveData.ContainsKey(CurrentState))
                 {
                     // Probability that player will perform the action from the current state
-                    Dictionary<ulong, int> ToStates = toMoveData[FromState].Item1;
+                    Dictionary<ulong, int> ToStates = toMoveData[CurrentState].Item1;
 
                     // All probabilities
                     List<float> weights = new List<float>();
@@ -174,10 +177,10 @@ namespace CALBERIA
                     {
                         if (MoveRecording.DecodeInfo(numbers.Key, true).State != State.Moving)
                         {
-                            // Weight is this transition's count over the total from FromState.
+                            // Weight is this transition's count over the total from CurrentState.
                             // With counts 3 and 1 out of 4, the weights are 0.75 and 0.25. Moving
                             // transitions are dropped, so the kept weights can sum to less than 1.
-                            weights.Add((float)(numbers.Value) / (float)toMoveData[FromState].Item2);
+                            weights.Add((float)(numbers.Value) / (float)toMoveData[CurrentState].Item2);
                             encodedMove.Add(numbers.Key);
                         }
                     }
@@ -274,9 +277,8 @@ namespace CALBERIA
             if (!WorldInfo.showGUI)
                 return;
 
-            // Compares the float quotient itself, not its integer part, so this is seldom exactly
-            // zero.
-            if (((dataCollectionTime / timeRange) % 2) == 0)
+            // Hidden in the even windows, which only collect data, as Update counts them.
+            if (((int)(dataCollectionTime / timeRange)) % 2 == 0)
                 return;
 
             if (!playerInRange)
@@ -516,7 +518,7 @@ namespace CALBERIA
                     else
                     {
                         dict.Add(ToState, 1);
-                        toMoveData.Item2 = 1;
+                        toMoveData.Item2 += 1;
                     }
                     toMoveData.Item1 = dict;
                     map.movesData[FromState] = toMoveData;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
@@ -98,7 +99,7 @@ namespace CALBERIA {
                 // health handle
 
                 if (refillHealth) {
-                    if (playerStats.currentHealth < playerStats.maxHealth) {
+                    if (playerStats.currentHealth < playerStats.maxHealth || playerStats.healthAlterMultiplier < 0.0f) {
                         // healthAlterMultiplier is a per-second rate that can be negative; with -5
                         // and a 0.02 s frame, health drops by 0.1.
                         playerStats.currentHealth += playerStats.healthAlterMultiplier * Time.deltaTime;
@@ -107,8 +108,8 @@ namespace CALBERIA {
                             playerStats.currentHealth     = playerStats.maxHealth;
                         }
 
-                        // The death check sits inside the below-max branch, so only a negative
-                        // alter rate or earlier damage leading here can trigger Die.
+                        // The death check sits inside the below-max or draining branch, so only a
+                        // negative alter rate or earlier damage leading here can trigger Die.
                         if (playerStats.currentHealth <= 0.0f) {
                             playerStats.currentHealth = 0.0f;
 
@@ -196,21 +197,21 @@ namespace CALBERIA {
                     // base 1, then add 1 and multiply by 2, gives 4, but the other order gives 3.
                     switch(data.effects.health_base.operation.ToLower()) {
                         case "addition" :
-                            // float.Parse uses the current culture and throws on text it can't
-                            // parse; a value of 0 with division gives infinity.
-                            healthBaseMultiplier += float.Parse(data.effects.health_base.value);
+                            // float.Parse reads a decimal point in any culture and throws on text
+                            // it can't parse; a value of 0 with division gives infinity.
+                            healthBaseMultiplier += float.Parse(data.effects.health_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            healthBaseMultiplier -= float.Parse(data.effects.health_base.value);
+                            healthBaseMultiplier -= float.Parse(data.effects.health_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            healthBaseMultiplier *= float.Parse(data.effects.health_base.value);
+                            healthBaseMultiplier *= float.Parse(data.effects.health_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            healthBaseMultiplier /= float.Parse(data.effects.health_base.value);
+                            healthBaseMultiplier /= float.Parse(data.effects.health_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         // Unknown operation names are ignored, and the comparison ignores case.
@@ -222,19 +223,19 @@ namespace CALBERIA {
                 if (data.effects.health_alter.operation != "") {
                     switch(data.effects.health_alter.operation.ToLower()) {
                         case "addition" :
-                            healthAlterMultiplier += float.Parse(data.effects.health_alter.value);
+                            healthAlterMultiplier += float.Parse(data.effects.health_alter.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            healthAlterMultiplier -= float.Parse(data.effects.health_alter.value);
+                            healthAlterMultiplier -= float.Parse(data.effects.health_alter.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            healthAlterMultiplier *= float.Parse(data.effects.health_alter.value);
+                            healthAlterMultiplier *= float.Parse(data.effects.health_alter.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            healthAlterMultiplier /= float.Parse(data.effects.health_alter.value);
+                            healthAlterMultiplier /= float.Parse(data.effects.health_alter.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -245,19 +246,19 @@ namespace CALBERIA {
                 if (data.effects.stamina_base.operation != "") {
                     switch(data.effects.stamina_base.operation.ToLower()) {
                         case "addition" :
-                            staminaBaseMultiplier += float.Parse(data.effects.stamina_base.value);
+                            staminaBaseMultiplier += float.Parse(data.effects.stamina_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            staminaBaseMultiplier -= float.Parse(data.effects.stamina_base.value);
+                            staminaBaseMultiplier -= float.Parse(data.effects.stamina_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            staminaBaseMultiplier *= float.Parse(data.effects.stamina_base.value);
+                            staminaBaseMultiplier *= float.Parse(data.effects.stamina_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            staminaBaseMultiplier /= float.Parse(data.effects.stamina_base.value);
+                            staminaBaseMultiplier /= float.Parse(data.effects.stamina_base.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -268,19 +269,19 @@ namespace CALBERIA {
                 if (data.effects.stamina_consumption.operation != "") {
                     switch(data.effects.stamina_consumption.operation.ToLower()) {
                         case "addition" :
-                            staminaConsuptionMultiplier += float.Parse(data.effects.stamina_consumption.value);
+                            staminaConsuptionMultiplier += float.Parse(data.effects.stamina_consumption.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            staminaConsuptionMultiplier -= float.Parse(data.effects.stamina_consumption.value);
+                            staminaConsuptionMultiplier -= float.Parse(data.effects.stamina_consumption.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            staminaConsuptionMultiplier *= float.Parse(data.effects.stamina_consumption.value);
+                            staminaConsuptionMultiplier *= float.Parse(data.effects.stamina_consumption.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            staminaConsuptionMultiplier /= float.Parse(data.effects.stamina_consumption.value);
+                            staminaConsuptionMultiplier /= float.Parse(data.effects.stamina_consumption.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -291,19 +292,19 @@ namespace CALBERIA {
                 if (data.effects.stamina_regeneration.operation != "") {
                     switch(data.effects.stamina_regeneration.operation.ToLower()) {
                         case "addition" :
-                            staminaRegenMultiplier += float.Parse(data.effects.stamina_regeneration.value);
+                            staminaRegenMultiplier += float.Parse(data.effects.stamina_regeneration.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            staminaRegenMultiplier -= float.Parse(data.effects.stamina_regeneration.value);
+                            staminaRegenMultiplier -= float.Parse(data.effects.stamina_regeneration.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            staminaRegenMultiplier *= float.Parse(data.effects.stamina_regeneration.value);
+                            staminaRegenMultiplier *= float.Parse(data.effects.stamina_regeneration.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            staminaRegenMultiplier /= float.Parse(data.effects.stamina_regeneration.value);
+                            staminaRegenMultiplier /= float.Parse(data.effects.stamina_regeneration.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -314,19 +315,19 @@ namespace CALBERIA {
                 if (data.effects.movement_speed.operation != "") {
                     switch(data.effects.movement_speed.operation.ToLower()) {
                         case "addition" :
-                            moveSpeedBaseMultiplier += float.Parse(data.effects.movement_speed.value);
+                            moveSpeedBaseMultiplier += float.Parse(data.effects.movement_speed.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            moveSpeedBaseMultiplier  -= float.Parse(data.effects.movement_speed.value);
+                            moveSpeedBaseMultiplier  -= float.Parse(data.effects.movement_speed.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            moveSpeedBaseMultiplier  *= float.Parse(data.effects.movement_speed.value);
+                            moveSpeedBaseMultiplier  *= float.Parse(data.effects.movement_speed.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            moveSpeedBaseMultiplier  /= float.Parse(data.effects.movement_speed.value);
+                            moveSpeedBaseMultiplier  /= float.Parse(data.effects.movement_speed.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -337,19 +338,19 @@ namespace CALBERIA {
                 if (data.effects.jump_force.operation != "") {
                     switch(data.effects.jump_force.operation.ToLower()) {
                         case "addition" :
-                            jumpForceBaseMultiplier += float.Parse(data.effects.jump_force.value);
+                            jumpForceBaseMultiplier += float.Parse(data.effects.jump_force.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            jumpForceBaseMultiplier  -= float.Parse(data.effects.jump_force.value);
+                            jumpForceBaseMultiplier  -= float.Parse(data.effects.jump_force.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            jumpForceBaseMultiplier  *= float.Parse(data.effects.jump_force.value);
+                            jumpForceBaseMultiplier  *= float.Parse(data.effects.jump_force.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            jumpForceBaseMultiplier  /= float.Parse(data.effects.jump_force.value);
+                            jumpForceBaseMultiplier  /= float.Parse(data.effects.jump_force.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -360,19 +361,19 @@ namespace CALBERIA {
                 if (data.effects.jump_count.operation != "") {
                     switch(data.effects.jump_count.operation.ToLower()) {
                         case "addition" :
-                            jumpForceCountMultiplier += float.Parse(data.effects.jump_count.value);
+                            jumpForceCountMultiplier += float.Parse(data.effects.jump_count.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            jumpForceCountMultiplier  -= float.Parse(data.effects.jump_count.value);
+                            jumpForceCountMultiplier  -= float.Parse(data.effects.jump_count.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            jumpForceCountMultiplier  *= float.Parse(data.effects.jump_count.value);
+                            jumpForceCountMultiplier  *= float.Parse(data.effects.jump_count.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            jumpForceCountMultiplier  /= float.Parse(data.effects.jump_count.value);
+                            jumpForceCountMultiplier  /= float.Parse(data.effects.jump_count.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -383,19 +384,19 @@ namespace CALBERIA {
                 if (data.effects.damage_dealing.operation != "") {
                     switch(data.effects.damage_dealing.operation.ToLower()) {
                         case "addition" :
-                            damageDealMultiplier += float.Parse(data.effects.damage_dealing.value);
+                            damageDealMultiplier += float.Parse(data.effects.damage_dealing.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            damageDealMultiplier  -= float.Parse(data.effects.damage_dealing.value);
+                            damageDealMultiplier  -= float.Parse(data.effects.damage_dealing.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            damageDealMultiplier  *= float.Parse(data.effects.damage_dealing.value);
+                            damageDealMultiplier  *= float.Parse(data.effects.damage_dealing.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            damageDealMultiplier  /= float.Parse(data.effects.damage_dealing.value);
+                            damageDealMultiplier  /= float.Parse(data.effects.damage_dealing.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :
@@ -406,19 +407,19 @@ namespace CALBERIA {
                 if (data.effects.damage_negation.operation != "") {
                     switch(data.effects.damage_negation.operation.ToLower()) {
                         case "addition" :
-                            damageNegationMultiplier  += float.Parse(data.effects.damage_negation.value);
+                            damageNegationMultiplier  += float.Parse(data.effects.damage_negation.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "subtraction" :
-                            damageNegationMultiplier  -= float.Parse(data.effects.damage_negation.value);
+                            damageNegationMultiplier  -= float.Parse(data.effects.damage_negation.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "multiplication" :
-                            damageNegationMultiplier  *= float.Parse(data.effects.damage_negation.value);
+                            damageNegationMultiplier  *= float.Parse(data.effects.damage_negation.value, CultureInfo.InvariantCulture);
                             break;
 
                         case "division" :
-                            damageNegationMultiplier  /= float.Parse(data.effects.damage_negation.value);
+                            damageNegationMultiplier  /= float.Parse(data.effects.damage_negation.value, CultureInfo.InvariantCulture);
                             break;
 
                         default :

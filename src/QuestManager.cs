@@ -274,8 +274,7 @@ namespace CALBERIA
             //destroy all remaining EnemyEntities
             foreach(var x in instance.EnemyEntities)
             {
-                // Unlike the other loops this does not skip destroyed entries.
-                DestroyImmediate(x.gameObject);
+                if(x != null) DestroyImmediate(x);
             }
             instance.EnemyEntities.Clear();
         }

@@ -84,7 +84,7 @@ namespace CALBERIA
         {
             // The request result only feeds the seed, so the same answer gives the same world for
             // everyone who fetches it.
-            UnityWebRequest req = UnityWebRequest.Get("https://timeapi.io/api/time/current/zone?timeZone=Europe%2FAmsterdam");
+            using UnityWebRequest req = UnityWebRequest.Get("https://timeapi.io/api/time/current/zone?timeZone=Europe%2FAmsterdam");
             req.downloadHandler = new DownloadHandlerBuffer();
             req.SetRequestHeader("Content-Type", "application/json");
             req.SetRequestHeader("Accept", " text/plain");
@@ -284,6 +284,10 @@ namespace CALBERIA
 
             objectBuffer.Release();
             noiseBuffer.Release();
+            barrenLocationBuffer.Release();
+            grassLocationBuffer.Release();
+            sandLocationBuffer.Release();
+            snowLocationBuffer.Release();
             objectBuffer.Dispose();
             noiseBuffer.Dispose();
         }

@@ -1,9 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using CALBERIA.Evaluation;
 using CALBERIA.Example;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using StandIn;
 using UnityEngine;
 using Xunit;
 
@@ -363,6 +369,51 @@ namespace CALBERIA.Tests
             Input.ReleaseAll();
             Play.Until(() => Play.Field<string>(evaluation, "inputString") == "");
             Assert.True(File.Exists(wav));
+
+            // A reply in a code fence, to the words or to the talisman, is dropped and the batch goes on.
+            foreach (string words in new[] { "should be classified", "create mystical talismans" })
+            {
+                HttpListener fence = Fence(words);
+                try
+                {
+                    Assert.Null(Commands.Run("call QuestCoherenceEvaluation.Generate 1"));
+                    Play.Until(() => evaluation.i == 1 && !evaluation.inProgress);
+                    Assert.Single(evaluation.talismans);
+                }
+                finally
+                {
+                    fence.Close();
+                    Environment.SetEnvironmentVariable("OPENAI_BASE_URL", Play.Server.BaseUrl + "/v1");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Points the game at a server that answers as the stand-in does, but wraps the reply to each prompt that
+        /// holds the words in a code fence, as a model may.
+        /// </summary>
+        private static HttpListener Fence(string words)
+        {
+            HttpListener listener = new HttpListener();
+            string url = "http://127.0.0.1:" + StandInServer.FreePort() + "/";
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context = await listener.GetContextAsync();
+                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    JObject reply = JObject.Parse(StandInServer.Chat(body));
+                    if (body.Contains(words))
+                        reply["choices"][0]["message"]["content"] = "```json\n" + reply["choices"][0]["message"]["content"] + "\n```";
+                    byte[] bytes = Encoding.UTF8.GetBytes(reply.ToString());
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            });
+            Environment.SetEnvironmentVariable("OPENAI_BASE_URL", url + "v1");
+            return listener;
         }
     }
 }

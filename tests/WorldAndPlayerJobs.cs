@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CALBERIA.Example;
@@ -156,14 +157,24 @@ namespace CALBERIA.Tests
             Assert.InRange(stats.currentStamina, 49.9f, 50.1f);
             Assert.Contains("text  Stamina: " + (int)stats.currentStamina + "\n", TextScreen.Render());
 
-            // Health 50 of 50 after the talisman: current values stay within lowered maxima.
+            // Health 50 of 50 after the talisman: current values stay within lowered maxima, and a decimal point
+            // reads the same where the culture writes a comma.
             InventoryManager inventory = InventoryManager.instance;
             inventory.AddTalisman("Ember", "test", Talisman(Effect("health_base", "multiplication", "0.5"),
                 Effect("stamina_base", "subtraction", "0.25"), Effect("health_alter", "addition", "6")), new TalismanColor());
             Assert.Equal(1f, stats.healthBaseMultiplier);
             inventory.inventorySlots[12].inventoryItem = inventory.inventorySlots[0].inventoryItem;
             inventory.inventorySlots[0].inventoryItem = null;
-            InventoryManager.talismansUpdated.Invoke();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                InventoryManager.talismansUpdated.Invoke();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(50f, stats.maxHealth);
             Assert.Equal(50f, stats.currentHealth);
             Assert.Equal(75f, stats.maxStamina);
@@ -175,8 +186,11 @@ namespace CALBERIA.Tests
             Engine.RunFrames(60);
             Assert.InRange(stats.currentHealth, 25.9f, 26.1f);
 
+            // A blow during an attack leaves the player dead once the attack ends.
+            Play.Press(KeyCode.JoystickButton7);
+            Assert.Equal(State.Attacking, player.state);
             player.TakeDamage(100f, player.transform.position + Vector3.right);
-            Engine.Step();
+            Engine.RunFrames(30);
             Assert.Equal(State.Dead, player.state);
             Assert.Equal(0f, stats.currentHealth);
             Assert.Contains("text  Health: 0\n", TextScreen.Render());
@@ -236,6 +250,16 @@ namespace CALBERIA.Tests
             Assert.Equal(100f, Play.Stats.currentHealth);
             player.state = State.Idle;
 
+            // A player who steps back into the roll band ends the pending blow, and the enemy rolls on.
+            AttackFromNear(enemy, player);
+            Vector3 away = enemy.transform.position + Vector3.ProjectOnPlane(player.transform.position - enemy.transform.position, Vector3.up).normalized * 10f;
+            player.transform.position = new Vector3(away.x, Ground(away) + 1f, away.z);
+            for (int frame = 0; frame < 40; frame++)
+            {
+                Engine.Step();
+                Assert.Equal(State.Rolling, enemy.state);
+            }
+
             // Full damage 30 from the enemy, divided once by the player's negation of 2.
             AttackFromNear(enemy, player);
             Play.Until(() => Play.Stats.currentHealth < 100f);
@@ -287,11 +311,12 @@ namespace CALBERIA.Tests
             Assert.Contains(cell.movesData.Values.SelectMany(to => to.Item1.Keys), to => MoveRecording.DecodeInfo(to, true).State == State.Attacking);
             Assert.False(enemy.useProbabiltyMapForDecisions);
 
-            // An odd window: a player who attacks is met with a roll away.
+            // An odd window: a player back at rest, who attacked from rest, is expected to attack again and is met
+            // with a roll away; stamina 30 keeps band 1.
             Play.Until(() => player.state == State.Idle);
-            Engine.RunFrames(20);
+            Play.Stats.currentStamina = 30f;
             recorder.dataCollectionTime = 30f;
-            Play.Press(KeyCode.JoystickButton7);
+            Engine.Step();
             Assert.True(enemy.useProbabiltyMapForDecisions);
             Assert.Equal(State.Rolling, enemy.probabilityState);
             Assert.Equal(-1f, enemy.probabilityDirection);

@@ -311,8 +311,18 @@ namespace CALBERIA.Evaluation
                 });
 
                 // Trim removes only single quotes at either end, so 'x' becomes x. Any other
-                // wrapping text reaches JsonUtility as is.
-                var message = JsonUtility.FromJson<QuestraInteractionType>(completionResponse.Choices[0].Message.Content.Trim('\''));
+                // wrapping text reaches JsonUtility as is; a reply that fails to parse ends the run
+                // with no talisman, and the batch goes on.
+                QuestraInteractionType message;
+                try
+                {
+                    message = JsonUtility.FromJson<QuestraInteractionType>(completionResponse.Choices[0].Message.Content.Trim('\''));
+                } catch
+                {
+                    inProgress = false;
+                    time = -1f;
+                    return;
+                }
 
                 Debug.Log(message.difficultyRequested.ToString() + " " + message.difficultyValue.ToString());
 
@@ -350,14 +360,16 @@ namespace CALBERIA.Evaluation
                 // Deserialize the response into the TalismanData class
                 TalismanData talismanResponse = new TalismanData();
 
-                // A reply that fails to parse is dropped. The early return also skips clearing
-                // inProgress and time, so the batch stops there.
+                // A reply that fails to parse is dropped. The early return still clears
+                // inProgress and time, so the batch goes on with its next run.
                 try
                 {
                     talismanResponse = JsonUtility.FromJson<TalismanData>(questraCompletion.Choices[0].Message.Content);
                     talismans.Add(talismanResponse);
                 } catch
                 {
+                    inProgress = false;
+                    time = -1f;
                     return;
                 }
 
